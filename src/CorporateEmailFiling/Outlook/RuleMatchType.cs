@@ -1,0 +1,11 @@
+namespace CorporateEmailFiling.Outlook
+{
+    /// <summary>
+    /// How an expression's keywords are matched.
+    /// </summary>
+    public enum RuleMatchType
+    {
+        Contains,
+        Regex
+    }
+}
