@@ -1,6 +1,7 @@
 using System.Linq;
 using CorporateEmailFiling.Example;
 using CorporateEmailFiling.Outlook;
+using CorporateEmailFiling.OutlookRules.Model;
 using CorporateEmailFiling.OutlookRules.Workflow;
 using CorporateEmailFiling.Utilities;
 using Xunit;
@@ -38,10 +39,29 @@ namespace CorporateEmailFiling.Tests
         }
 
         [Fact]
+        public void GetMatchedRuleLocation_KeywordsWithUnnamedGroups_FillOnlyNamedGroupsInSavePath()
+        {
+            CorporateWorkflowRule rule = (CorporateWorkflowRule)_rules.Rules[1];
+            rule.SavePath = "/sites/corp2/Matters/<matter>/<matter>_<client>";
+            ((WorkflowExpression)rule.Expressions[0]).Keywords = @"(RE|FW)?(: )?(?<matter>\d{3})_(?<client>\w+)";
+
+            Assert.Equal("/sites/corp2/Matters/901/901_smith", Match("RE: 901_smith update").SavePath);
+        }
+
+        [Fact]
         public void GetMatchedRuleLocation_OnlyDisabledOrNoRuleMatches_ReturnsNull()
         {
             Assert.Null(Match("Please archive this"));
             Assert.Null(Match("Lunch on Friday"));
+        }
+
+        [Fact]
+        public void GetMatchedRuleLocation_RuleSetIncludingDisabled_PairsEachRuleWithItsSettings()
+        {
+            IMatchedRule matched = _rules.GetMatchedRuleLocation(_rules.GetWorkflowRulesetIncludingDisabled(), new MailItem { Subject = "Please archive this" }, RuleScope.All);
+
+            Assert.Equal("Archive", matched.RuleName);
+            Assert.Equal("/sites/corp/Archive", matched.UrlToSearch);
         }
 
         [Fact]

@@ -1,4 +1,6 @@
 using CorporateEmailFiling.Outlook;
+using CorporateEmailFiling.OutlookRules.Model;
+using CorporateEmailFiling.OutlookRules.Workflow;
 using CorporateEmailFiling.Utilities;
 using Xunit;
 
@@ -16,6 +18,19 @@ namespace CorporateEmailFiling.Tests
             Assert.True(valid);
             Assert.Equal("901_smith", filingTag);
             Assert.Same(_rules.Rules[1], matchingRule);
+        }
+
+        [Fact]
+        public void IsSelectedPathValidForCorporateEmailFiling_KeywordsWithUnnamedGroups_MatchByNamedGroups()
+        {
+            CorporateWorkflowRule rule = (CorporateWorkflowRule)_rules.Rules[1];
+            rule.SavePath = "/sites/corp/Matters/<matter>/<matter>_<client>";
+            ((WorkflowExpression)rule.Expressions[0]).Keywords = @"(RE|FW)?(: )?(?<matter>\d{3})_(?<client>\w+)";
+
+            bool valid = InsertTagUtility.IsSelectedPathValidForCorporateEmailFiling("/sites/corp/Matters/901/901_smith", _rules, out string filingTag, out IWorkflowRule matchingRule);
+
+            Assert.True(valid);
+            Assert.Same(rule, matchingRule);
         }
 
         [Theory]

@@ -145,7 +145,7 @@ namespace CorporateEmailFiling.OutlookRules
 
                         if (!string.IsNullOrEmpty(matchedRule.SavePath))
                         {
-                            IWorkflowRule rul = Rules.Where(workflowRule => workflowRule.RuleEnabled).ToList()[ruleIndex];
+                            IWorkflowRule rul = Rules.First(workflowRule => workflowRule.Name == r.Name);
                             if (rul.Expressions.Any(e => e.KeywordMatchType == RuleMatchType.Regex))
                             {
                                 if (GetRegexMatchedRule(mailItem, matchedRule, rul))
@@ -164,7 +164,7 @@ namespace CorporateEmailFiling.OutlookRules
                     }
                     else
                     {
-                        IWorkflowRule rulec = Rules.Where(workflowRule => workflowRule.RuleEnabled).ToList()[ruleIndex];
+                        IWorkflowRule rulec = Rules.First(workflowRule => workflowRule.Name == r.Name);
                         if (rulec.Expressions.Any(e => e.KeywordMatchType == RuleMatchType.Regex) &&
                             GetRegexMatchedRule(mailItem, matchedRule, rulec))
                         {
@@ -230,6 +230,7 @@ namespace CorporateEmailFiling.OutlookRules
                 SetSavePathAndUrlToSearchValues(matchedRule, regexRule, "<" + corporateMatchedRuleResult.FirstAvailableNamedGroupLabel + ">", corporateMatchedRuleResult.FirstAvailableNamedGroupMatchValue);
             }
             else if (!string.IsNullOrEmpty(corporateMatchedRuleResult.FirstAvailableNamedGroupLabel)
+                     && !int.TryParse(corporateMatchedRuleResult.FirstAvailableNamedGroupLabel, out _)
                      && regexRule.SavePath.IndexOf(corporateMatchedRuleResult.FirstAvailableNamedGroupLabel,
                          StringComparison.Ordinal) != -1)
             {

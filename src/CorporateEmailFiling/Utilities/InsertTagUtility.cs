@@ -196,6 +196,10 @@ namespace CorporateEmailFiling.Utilities
             foreach (string groupNameFromPath in groups)
             {
                 Match match = eachNamedGroupWithItsRegex.Match(modifiedPattern);
+                if (!match.Success)
+                {
+                    break;
+                }
 
                 string groupName = match.Groups["groupName"].Value;
                 string groupRegex = match.Groups["groupRegex"].Value;
