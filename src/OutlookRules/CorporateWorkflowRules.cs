@@ -123,7 +123,6 @@ namespace CorporateEmailFiling.OutlookRules
             // Return null if nothing so we can fail gracefully when called
 
             MatchedRule matchedRule = new MatchedRule();
-            int ruleIndex = 0;
 
             if (rs?.Rules != null && rs.Rules.Any())
             {
@@ -171,8 +170,6 @@ namespace CorporateEmailFiling.OutlookRules
                             return matchedRule;
                         }
                     }
-
-                    ruleIndex++;
                 }
             }
 
