@@ -144,10 +144,10 @@ namespace CorporateEmailFiling.OutlookRules
 
                         if (!string.IsNullOrEmpty(matchedRule.SavePath))
                         {
-                            IWorkflowRule rul = Rules.First(workflowRule => workflowRule.Name == r.Name);
-                            if (rul.Expressions.Any(e => e.KeywordMatchType == RuleMatchType.Regex))
+                            IWorkflowRule workflowRule = Rules.First(rule => rule.Name == r.Name);
+                            if (workflowRule.Expressions.Any(e => e.KeywordMatchType == RuleMatchType.Regex))
                             {
-                                if (GetRegexMatchedRule(mailItem, matchedRule, rul))
+                                if (GetRegexMatchedRule(mailItem, matchedRule, workflowRule))
                                 {
                                     return matchedRule;
                                 }
@@ -155,17 +155,17 @@ namespace CorporateEmailFiling.OutlookRules
                             else
                             {
                                 matchedRule.UrlToSearch = matchedRule.SavePath;
-                                matchedRule.RuleName = rul.Name;
-                                matchedRule.TrackingTag = rul.Expressions?.FirstOrDefault()?.Keywords;
+                                matchedRule.RuleName = workflowRule.Name;
+                                matchedRule.TrackingTag = workflowRule.Expressions?.FirstOrDefault()?.Keywords;
                                 return matchedRule;
                             }
                         }
                     }
                     else
                     {
-                        IWorkflowRule rulec = Rules.First(workflowRule => workflowRule.Name == r.Name);
-                        if (rulec.Expressions.Any(e => e.KeywordMatchType == RuleMatchType.Regex) &&
-                            GetRegexMatchedRule(mailItem, matchedRule, rulec))
+                        IWorkflowRule workflowRule = Rules.First(rule => rule.Name == r.Name);
+                        if (workflowRule.Expressions.Any(e => e.KeywordMatchType == RuleMatchType.Regex) &&
+                            GetRegexMatchedRule(mailItem, matchedRule, workflowRule))
                         {
                             return matchedRule;
                         }
