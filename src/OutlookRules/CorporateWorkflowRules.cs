@@ -179,7 +179,7 @@ namespace CorporateEmailFiling.OutlookRules
         private bool GetRegexMatchedRule(IMailItem mailItem, MatchedRule matchedRule, IWorkflowRule regexRule)
         {
             bool retValue = true;
-            List<CorporateMatchedRuleResult> corporateMatchedRuleResults = IsRegexValid(regexRule, mailItem);
+            List<CorporateMatchedRuleResult> corporateMatchedRuleResults = GetRegexMatchResults(regexRule, mailItem);
             if (corporateMatchedRuleResults.Any())
             {
                 corporateMatchedRuleResults.Reverse();
@@ -301,7 +301,7 @@ namespace CorporateEmailFiling.OutlookRules
             return string.Join("/", urlToSearchSegments);
         }
 
-        private List<CorporateMatchedRuleResult> IsRegexValid(IWorkflowRule regexRule, IMailItem mailItem)
+        private List<CorporateMatchedRuleResult> GetRegexMatchResults(IWorkflowRule regexRule, IMailItem mailItem)
         {
             List<CorporateMatchedRuleResult> results = new List<CorporateMatchedRuleResult>();
             if (regexRule == null) return results;
