@@ -124,8 +124,8 @@ namespace CorporateEmailFiling.Utilities
                  * If any value in namedGroupToMatchedValueMapping is still one of the regexes
                  * from namedGroupToRegexMapping, the selected path does not match the rule.
                  */
-                bool hasOverridenPreviousValue = namedGroupToRegexMapping.Values.Intersect(namedGroupToMatchedValueMapping.Values).Any();
-                if (hasOverridenPreviousValue)
+                bool hasUnmatchedNamedGroup = namedGroupToRegexMapping.Values.Intersect(namedGroupToMatchedValueMapping.Values).Any();
+                if (hasUnmatchedNamedGroup)
                 {
                     return false;
                 }
