@@ -21,12 +21,11 @@ namespace CorporateEmailFiling.Utilities
         public static IWorkflowRules GetCorporateFilingRules(string corpRulesFilePath)
         {
             string corporateRules = string.Empty;
-            string corpRulesPath = corpRulesFilePath;
 
-            if (string.IsNullOrEmpty(corpRulesPath))
+            if (string.IsNullOrEmpty(corpRulesFilePath))
                 return null;
 
-            corporateRules = GetCorporateRules(corpRulesPath);
+            corporateRules = GetCorporateRules(corpRulesFilePath);
             if (string.IsNullOrEmpty(corporateRules))
                 return null;
 
