@@ -85,7 +85,7 @@ namespace CorporateEmailFiling.Utilities
         /// <returns>File contents as string. </returns>
         private static string DownloadString(string corpRulesPath)
         {
-            string ccRules = string.Empty;
+            string corporateRules = string.Empty;
             string serverRelativeCorpRulesUrl = new Uri(corpRulesPath).LocalPath;
             try
             {
@@ -118,7 +118,7 @@ namespace CorporateEmailFiling.Utilities
 
                         using (StreamReader sr = new StreamReader(rulesStream))
                         {
-                            ccRules = sr.ReadToEnd();
+                            corporateRules = sr.ReadToEnd();
                         }
                     }
                 }
@@ -128,7 +128,7 @@ namespace CorporateEmailFiling.Utilities
                 throw ex;
             }
 
-            return ccRules;
+            return corporateRules;
         }
 
         /// <summary>
